@@ -133,9 +133,9 @@ namespace IxvaZo.DL
             {
                 try
                 {
-                    // Selects areas whose extent contains the whole view: area top edge at or
-                    // above the view bottom edge, and so on. E.g. view latitudes 52.0 to 52.5
-                    // match an area spanning 51.8 to 52.7, but not one spanning 52.1 to 52.3.
+                    // Selects areas whose extent overlaps the view: area top edge at or above
+                    // the view bottom edge, and so on. E.g. view latitudes 52.0 to 52.5 match
+                    // areas spanning 51.8 to 52.7 or 52.1 to 52.3, but not one spanning 52.6 to 52.8.
                     string sql = "select * from FishArea where " +
                             "LattitudeTopLeft >= ?" +
                             " and LongitudeTopLeft <= ?" +

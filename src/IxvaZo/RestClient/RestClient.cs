@@ -147,7 +147,7 @@ namespace IxvaZo.RestClient
 							imgStream.Read(input, 0, input.Length);
 							while (input.Length - offset > inBlockSize)
 							{
-								transform.TransformBlock(input, offset, input.Length - offset, output, 0);
+								transform.TransformBlock(input, offset, inBlockSize, output, 0);
 								offset += transform.InputBlockSize;
 								requestStream.Write(output, 0, transform.OutputBlockSize);
 							}

@@ -6,15 +6,18 @@ using IxvaZo.BL.Contracts;
 using IxvaZo.DAL;
 using IxvaZo.DL;
 using IxvaZo.RestClient;
-using Xamarin.Essentials;
 
 namespace IxvaZo.SAL
 {
     public class ApiParser
     {
         private RestClient.RestClient _restClient;
-        private readonly string _baseUrl = "https://api.anglerhub.example";
-        private const string BaseUrlSecure = "https://api.anglerhub.example/";
+        /// <summary>
+        /// The API address: the environment variable IXVAZO_API_URL, else the public address.
+        /// </summary>
+        public static string ApiUrl => Environment.GetEnvironmentVariable("IXVAZO_API_URL") ?? "https://api.anglerhub.example";
+        private readonly string _baseUrl = ApiUrl;
+        private string BaseUrlSecure => _baseUrl + "/";
         private int _defaultpagesize = MAXPAGESIZE;
         private const int MAXPAGESIZE = 200;
 
@@ -249,9 +252,9 @@ namespace IxvaZo.SAL
                     restClient.ContentType = "image/jpeg";
                     restClient.RequestFormat = DataFormat.None;
                     string resource = string.Format("{0}/{1}/pictures", "fishingspot", fishingSpot.Id);
-                    var ret = restClient.Execute<Picture>("https://api.anglerhub.example", HttpMethod.Post,
+                    var ret = restClient.Execute<Picture>(_baseUrl, HttpMethod.Post,
                     resource, base64Encoding, CreateValidationHeader(_token.TokenKey));
-                    return null;
+                    return ret.Data;
                 }
 
             }
@@ -433,11 +436,11 @@ namespace IxvaZo.SAL
             return ret.Data;
         }
 
-        private static CredentialCache CreateCredentials(Login login)
+        private CredentialCache CreateCredentials(Login login)
         {
             // create login credentials
             CredentialCache credentials = new CredentialCache();
-            credentials.Add(new Uri("https://api.anglerhub.example//token/basic"), "Basic",
+            credentials.Add(new Uri(_baseUrl + "//token/basic"), "Basic",
                                         new NetworkCredential(login.UserName, login.Secret)); return credentials;
         }
 
@@ -459,7 +462,7 @@ namespace IxvaZo.SAL
 
             try
             {
-                var ret = restClient.Execute("http://api.anglerhub.example", HttpMethod.Get, resource);
+                var ret = restClient.Execute(_baseUrl, HttpMethod.Get, resource);
                 var data = ret.StringData;
                 var imgbytes = Convert.FromBase64String(data);
                 return imgbytes;

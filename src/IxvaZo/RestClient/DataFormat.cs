@@ -1,0 +1,17 @@
+namespace IxvaZo.RestClient
+{
+    public enum DataFormat
+    {
+        Json,
+        Xml,
+        None
+    }
+
+    public enum HttpMethod
+    {
+        Get,
+        Post,
+        Put,
+        Delete
+    }
+}
