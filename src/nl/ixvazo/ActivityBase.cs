@@ -8,7 +8,6 @@ using Android.Support.V7.App;
 using Android.Text;
 using Android.Util;
 using Android.Views;
-using Android.Views.InputMethods;
 using Android.Widget;
 using nl.ixvazo.Core;
 using System;

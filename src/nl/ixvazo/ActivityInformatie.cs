@@ -5,12 +5,9 @@ using Android.Widget;
 using Android.OS;
 using Android.Content;
 
-using PCLStorage;
-using Plugin.EmbeddedResource;
 using IxvaZo;
 using IxvaZo.DL;
 using IxvaZo.BL;
-using IxvaZo.HTTP;
 using nl.ixvazo.Core;
 using Android.Graphics;
 using Android.Runtime;

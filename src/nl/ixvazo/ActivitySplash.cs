@@ -11,7 +11,7 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Widget;
-using Plugin.EmbeddedResource;
+using Android.Views;
 using static Android.OS.Environment;
 
 using Xamarin.Essentials;
@@ -100,7 +100,7 @@ namespace nl.ixvazo {
                     strStatus = "";
 
                     //ckeck wat er al op de SD card staat, zo ja, dan deze gebruiken.
-                    bool dbAanwezig = System.IO.File.Exists(ApplicationSettings.PATH_DB);
+                    bool dbAanwezig = System.IO.File.Exists(IxvaZoDatabase.DatabaseFilePath);
                     // Reinstall when the file is missing, the stored version differs, or the last
                     // install never set "db_install_ok". An unpack that stopped halfway is
                     // therefore redone.
@@ -171,7 +171,7 @@ namespace nl.ixvazo {
                         // UNZIP and write to new file...
                         using (Stream unzipped = new GZipStream(fromResourceStream, CompressionMode.Decompress))
                         {
-                            FileStream outputFileStream = File.Create(ApplicationSettings.PATH_DB);
+                            FileStream outputFileStream = File.Create(IxvaZoDatabase.DatabaseFilePath);
                             unzipped.CopyTo(outputFileStream);
                             outputFileStream.Close();
                             outputFileStream.Dispose();
@@ -181,7 +181,7 @@ namespace nl.ixvazo {
                             fromResourceStream.Dispose();
                             fromResourceStream = null;
 
-                            FileInfo fi = new FileInfo(ApplicationSettings.PATH_DB);
+                            FileInfo fi = new FileInfo(IxvaZoDatabase.DatabaseFilePath);
                             long length = fi.Length;
 
                             AppUtils.Log("UNZIPPED DB size: " + length);

@@ -18,25 +18,21 @@ using Android.Widget;
 using Java.Lang;
 using Java.Util;
 using Xamarin.Essentials;
-using IxvaZo.View;
 using IxvaZo.Core;
 using Color = Android.Graphics.Color;
 using Rect = Android.Graphics.Rect;
 using String = System.String;
 using Exception = System.Exception;
 using Uri = Android.Net.Uri;
-using PCLStorage;
+using Activity = Android.App.Activity;
 using Android.Support.V4.Content;
 using Microsoft.AppCenter.Analytics;
 using Android.Locations;
 using Newtonsoft.Json;
-using IxvaZo.Net;
-using Plugin.EmbeddedResource;
 using System.Threading.Tasks;
 using Path = System.IO.Path;
 using Environment = Android.OS.Environment;
 using System.Diagnostics;
-using Android.Preferences;
 using IxvaZo;
 
 namespace nl.ixvazo.Core
@@ -439,7 +435,7 @@ namespace nl.ixvazo.Core
 	        /// </summary>
 	        /// <param name="text">String value containing the HTML</param>
 	        /// <returns>Clean text free of HTML</returns>
-	        public static string HTMLDecodeSpecialChars(string text)
+	        public static string HTMLDecodeSpecialChars(this string text)
 	        {
 	                string remAllHTMLTags = TextFromHtml(text).ToString(); 
 	                return remAllHTMLTags;
