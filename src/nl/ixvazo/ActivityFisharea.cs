@@ -313,11 +313,9 @@ namespace nl.ixvazo
             _pageText = FindViewById<TextView>(Resource.Id.txt18_value);
             _pageText.SetTypeface(IxvaZoApp.Regular, TypefaceStyle.Normal);
          
-            _tbrNachtverblijf = FindViewById<LinearLayout>(Resource.Id.tableRowNightfishing);
+            _tbrNachtverblijf = FindViewById<LinearLayout>(Resource.Id.tableRowOvernightstay);
             _tbrDerdeHengel = FindViewById<LinearLayout>(Resource.Id.tableRowThirdRod);
-            // Note the pairing: the field for overnight stay holds the night-fishing row id, and
-            // the field for night fishing holds the overnight-stay row id.
-            _tbrNachtvissen = FindViewById<LinearLayout>(Resource.Id.tableRowOvernightstay);
+            _tbrNachtvissen = FindViewById<LinearLayout>(Resource.Id.tableRowNightfishing);
 
             _txtNachtverblijf = FindViewById<TextView>(Resource.Id.text7value2);
             _txtDerdeHengel = FindViewById<TextView>(Resource.Id.text6value2);

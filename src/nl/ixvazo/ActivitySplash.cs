@@ -221,8 +221,8 @@ namespace nl.ixvazo {
                             if(isExternal == true) {
                                 // Only an intent with "external" set goes to the map; every other
                                 // start goes to the search screen with "update" set.
-                                double lon = Intent.GetDoubleExtra("lon", 52.18958);
-                                double lat = Intent.GetDoubleExtra("lat", 5.29524);
+                                double lon = Intent.GetDoubleExtra("lon", 5.29524);
+                                double lat = Intent.GetDoubleExtra("lat", 52.18958);
 
                                 AppUtils.SetInstelling(this, "chkGPS", (true).ToString());
                                 AppUtils.SetInstelling(this, "txtLocatie", "");

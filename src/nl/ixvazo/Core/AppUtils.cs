@@ -112,8 +112,8 @@ namespace nl.ixvazo.Core
 
 		/// <summary>
 		/// Callbacks are invoked without null checks: LOCATIONPERMISSION, DIALOG_FOUTMELDING and
-		/// DIALOG_MAPSOORT need positive, and VERWIJDER_FISHBADGE_DIALOG_ID needs both positive and
-		/// negative. Any other type gives a dialog with no title or buttons.
+		/// DIALOG_MAPSOORT need positive, and VERWIJDER_FISHBADGE_DIALOG_ID and
+		/// CLEAR_FISHBADGES_KLEINEVISPAS_DIALOG_ID need both positive and negative.
 		/// </summary>
 		public static AlertDialog GenerateAlert(Context context, DialogType type, string message = "", Action positive = null, Action negative = null, IDialogInterfaceOnClickListener option = null)
 		{
@@ -158,6 +158,18 @@ namespace nl.ixvazo.Core
 						positive();
 					});
 					alertBuilder.SetNegativeButton("Common_Cancel".Translate("Annuleren"), delegate
+					{
+						negative();
+					});
+					break;
+				case DialogType.CLEAR_FISHBADGES_KLEINEVISPAS_DIALOG_ID:
+					alertBuilder.SetTitle("FishBadges_Alert_ClearAll_Title".Translate("Kleine VISpas"));
+					alertBuilder.SetMessage("FishBadges_Alert_ClearAll_Body".Translate("Met een kleine VISpas horen geen VISpasnummers. Wilt u alle ingevoerde VISpasnummers verwijderen?"));
+					alertBuilder.SetPositiveButton("Common_Yes".Translate("Ja"), delegate
+					{
+						positive();
+					});
+					alertBuilder.SetNegativeButton("Common_No".Translate("Nee"), delegate
 					{
 						negative();
 					});

@@ -203,10 +203,9 @@ namespace nl.ixvazo.Core
 			if(IxvaZo.DAL.DataManager.PoiGroupFilter.Items != null)
 	        foreach(PoiGroup pg in IxvaZo.DAL.DataManager.PoiGroupFilter.Items)
 	        {
-	        	// Keys were created from ExternalId, but this looks them up by Id, so a group's
-	        	// saved value is applied only where the two strings match.
-	        	if(Filters.ContainsKey(pg.Id))
-	        		Filters[pg.Id] = Convert.ToBoolean(AppUtils.GetInstelling(a, FILTER_PRE + pg.Id, "false"));
+	        	// Keys are the groups' ExternalIds, as Filters creates them.
+	        	if(Filters.ContainsKey(pg.ExternalId.ToString()))
+	        		Filters[pg.ExternalId.ToString()] = Convert.ToBoolean(AppUtils.GetInstelling(a, FILTER_PRE + pg.ExternalId, "false"));
 	        }
 		}
 		
@@ -238,8 +237,8 @@ namespace nl.ixvazo.Core
 				{
 					// Only keys already present are written back, with bool.ToString() giving
 					// "True" or "False", which LoadFilters can read again.
-					if (Filters.ContainsKey(pg.Id))
-						AppUtils.SetInstelling(a, FILTER_PRE + pg.Id, Filters[pg.Id].ToString());
+					if (Filters.ContainsKey(pg.ExternalId.ToString()))
+						AppUtils.SetInstelling(a, FILTER_PRE + pg.ExternalId, Filters[pg.ExternalId.ToString()].ToString());
 				} catch(Exception ex) {
 					AppUtils.Log(pg.Id + "KON NIET WORDEN OPGESLAGEN");
 				}
