@@ -15,8 +15,7 @@ namespace IxvaZo.SAL
         /// <summary>
         /// The API address: the environment variable IXVAZO_API_URL, else the public address.
         /// </summary>
-        public static string ApiUrl => Environment.GetEnvironmentVariable("IXVAZO_API_URL") ?? "https://api.anglerhub.example";
-        private readonly string _baseUrl = ApiUrl;
+        private readonly string _baseUrl = Environment.GetEnvironmentVariable("IXVAZO_API_URL") ?? "https://api.anglerhub.example";
         private string BaseUrlSecure => _baseUrl + "/";
         private int _defaultpagesize = MAXPAGESIZE;
         private const int MAXPAGESIZE = 200;
