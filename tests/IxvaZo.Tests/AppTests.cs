@@ -84,6 +84,7 @@ namespace IxvaZo.Tests
                 var screen = phone.Start("external=true lat=52.33 lon=5.45", "screen");
                 Assert.StartsWith("activity: ActivityKaart", screen);
                 Assert.Contains("map camera=52.33000,5.45000 zoom=16", screen);
+                Assert.Contains("marker title=\"\" snippet=\"\" at=52.33000,5.45000 icon=location_extern_active", screen);
                 Assert.Contains("polygon 0 points=", screen);
             }
         }
@@ -133,17 +134,18 @@ namespace IxvaZo.Tests
             {
                 var output = phone.Run("type txtLocatie Grote Plas", "tap btnKaart", "tap layoutKaartLegenda",
                     "tap chkFilter 0", "tap chkFilter 8", "dialog positive", "tap linButtonSave", "screen",
-                    "back", "tap btnKaart", "screen", "marker Steiger De Haven", "tap laysRoute", "screen",
-                    "back", "marker Visstek Oeverlanden", "tap btnShare", "screen");
+                    "marker Steiger De Haven", "tap laysRoute", "screen", "back", "marker Visstek Oeverlanden", "tap btnShare", "screen",
+                    "back", "tap layoutKaartLegenda", "tap chkFilter 8", "tap linButtonSave", "screen");
                 var screens = Phone.Screens(output);
                 Assert.Contains("marker title=\"Steiger De Haven\" snippet=\"p2001\" at=52.19200,5.29300 icon=pin_steiger", screens[0]);
                 Assert.Contains("marker title=\"Trailerhelling Noord\"", screens[0]);
                 Assert.DoesNotContain("Hengelsport Van Dam", screens[0]);
-                // The spots filter takes effect when the map opens again.
-                Assert.Contains("marker title=\"Visstek Oeverlanden\" snippet=\"s3001\"", screens[1]);
-                Assert.Contains("view tvTitle TextView text=\"Steiger De Haven\"", screens[2]);
+                Assert.Contains("marker title=\"Visstek Oeverlanden\" snippet=\"s3001\"", screens[0]);
+                Assert.Contains("view tvTitle TextView text=\"Steiger De Haven\"", screens[1]);
                 Assert.Contains("opens: android.intent.action.VIEW http://maps.google.co.in/maps?q=52.192,5.293", output);
-                Assert.Contains("view FishingSpot_Title TextView text=\"Visstek Oeverlanden\"", screens[3]);
+                Assert.Contains("view FishingSpot_Title TextView text=\"Visstek Oeverlanden\"", screens[2]);
+                Assert.DoesNotContain("Visstek Oeverlanden", screens[3]);
+                Assert.Contains("marker title=\"Steiger De Haven\"", screens[3]);
                 Assert.Contains("opens: android.intent.action.SEND", output);
             }
         }

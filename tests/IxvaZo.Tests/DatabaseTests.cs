@@ -131,10 +131,8 @@ namespace IxvaZo.Tests
             Assert.Equal(expected, Ids(found));
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void FacilitiesAreKeptByTheirGroupFilter(bool filterAsGroups)
+        [Fact]
+        public void FacilitiesAreKeptByTheirGroupFilter_GivenAsExternalIdsOrAsGroups()
         {
             Database.SaveItems(new[]
             {
@@ -144,11 +142,8 @@ namespace IxvaZo.Tests
                 new Poi { Id = "away", Latitude = 53.2, Longitude = 5.2, PoiGroupExternalIds = "8565" },
             });
 
-            var found = filterAsGroups
-                ? IxvaZoDatabase.GetPoisInBoundingboxFilter(View, new List<PoiGroup> { new PoiGroup { Id = "8565", ExternalId = 8565 } })
-                : IxvaZoDatabase.GetPoisInBoundingboxFilter(View, new[] { "8565" });
-
-            Assert.Equal("kept", Ids(found));
+            Assert.Equal("kept", Ids(IxvaZoDatabase.GetPoisInBoundingboxFilter(View, new[] { "8565" })));
+            Assert.Equal("kept", Ids(IxvaZoDatabase.GetPoisInBoundingboxFilter(View, new List<PoiGroup> { new PoiGroup { Id = "pg8565", ExternalId = 8565 } })));
         }
 
         [Fact]

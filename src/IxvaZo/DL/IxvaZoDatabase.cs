@@ -334,11 +334,11 @@ namespace IxvaZo.DL
         /// <returns></returns>
         public static IEnumerable<Poi> GetPoisInBoundingboxFilter(Boundingbox boundingbox, List<PoiGroup> filter)
         {
-            // Reduces groups to their ids; an empty filter list yields no points at all.
+            // Reduces groups to their external ids; an empty filter list yields no points at all.
             var groupids = new List<string>();
             foreach (var group in filter)
             {
-                groupids.Add(group.Id);
+                groupids.Add(group.ExternalId.ToString());
             }
             return GetPoisInBoundingboxFilter(boundingbox, groupids.ToArray());
         }

@@ -417,6 +417,7 @@ namespace nl.ixvazo
             switch (requestCode)
             {
                 case ActivityFilter:
+                    _showFishingSpots = Convert.ToBoolean(nl.ixvazo.Core.AppUtils.GetInstelling(this, "chkVisstekken", "false"));
                     // The filter screen only reloads at zoom 13 or more. When zoomed out, the
                     // filter change stays pending until a later refresh.
                     if (_map?.CameraPosition == null) return;

@@ -231,6 +231,7 @@ namespace nl.ixvazo {
                                 menu1.SetClass(this, typeof(ActivityKaart));
                                 menu1.PutExtra("lat", lat);
                                 menu1.PutExtra("lon", lon);
+                                menu1.PutExtra("external", true);
                                 StartActivity(menu1);
                             }
                             else {

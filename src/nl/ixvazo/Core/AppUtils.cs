@@ -246,16 +246,17 @@ namespace nl.ixvazo.Core
 
 
         /// <summary>
-        /// Reacts only when the launching intent carries external=true. GPS mode is turned on and
-        /// the typed location cleared, so the map opens on the passed coordinates; missing lat or
-        /// lon fall back to the defaults.
+        /// Reacts only when the launching intent carries external=true and the activity is not the
+        /// map itself, which draws the external location. GPS mode is turned on and the typed
+        /// location cleared, so the map opens on the passed coordinates; missing lat or lon fall
+        /// back to the defaults.
         /// </summary>
         public static void StartedFromOhterApp(Android.App.Activity activity)
         {
             try
             {
                 bool external = activity.Intent.GetBooleanExtra("external", false);
-                if (external)
+                if (external && !(activity is ActivityKaart))
                 {
                     double lon = activity.Intent.GetDoubleExtra("lon", 5.29524);
                     double lat = activity.Intent.GetDoubleExtra("lat", 52.18958);
