@@ -19,6 +19,7 @@ namespace Device
     public static partial class Phone
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        static Action typing;
 
         static void Command(string line)
         {
@@ -142,8 +143,9 @@ namespace Device
                 ? Visible(dialog.View).FirstOrDefault(v => v is EditText && v.Id == -1) ?? Named(top, dialog, id)[0]
                 : Named(top, dialog, id)[0];
             if (!(field is EditText edit)) throw new Refused(id + " is not an edit field");
+            // As a user does: the tap into the field first, the text once the app is idle again.
             Focus(top, edit);
-            edit.Text = text;
+            typing = () => edit.Text = text;
         }
 
         static void Focus(Activity top, View view)

@@ -126,12 +126,17 @@ namespace Device
 
         static void Execute(string line)
         {
-            try { Looper.Invoke(() => Command(line)); }
+            try
+            {
+                Looper.Invoke(() => Command(line));
+                if (typing != null) { WaitIdle(); Looper.Invoke(typing); }
+            }
             catch (Exception e)
             {
                 Say("error: " + Describe(e));
                 WriteLog(e.ToString());
             }
+            finally { typing = null; }
             lock (OutGate) output.Flush();
         }
 
