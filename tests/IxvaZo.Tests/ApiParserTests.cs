@@ -184,6 +184,14 @@ namespace IxvaZo.Tests
             Assert.Equal(2, parser.GetFishingSpotPictures("3001").Count);
         }
 
+        [Fact]
+        public void ShapeFetch_WhenTheServerCannotBeReached_IsFalseAndKeepsTheWater()
+        {
+            Database.SaveItem(new FishArea { Id = "1001", Name = "Grote Plas", ShapeSize = 10 });
+            Assert.False(new ApiParser(Phone.ClosedPort()).UpdateEmptyFishAreas());
+            Assert.Equal("1001", Ids<FishArea>());
+        }
+
         [Theory]
         [InlineData("closed port")]
         [InlineData("wrong path")]

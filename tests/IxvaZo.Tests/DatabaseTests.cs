@@ -134,6 +134,8 @@ namespace IxvaZo.Tests
         [Fact]
         public void FacilitiesAreKeptByTheirGroupFilter_GivenAsExternalIdsOrAsGroups()
         {
+            // No groups are stored yet: filtering them gives none.
+            Assert.Empty(DataManager.PoiGroupFilter.Filter(new[] { "8565" }));
             Database.SaveItems(new[]
             {
                 new Poi { Id = "other", Latitude = 52.2, Longitude = 5.2, PoiGroupExternalIds = "8564" },

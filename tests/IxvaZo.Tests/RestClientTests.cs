@@ -24,7 +24,7 @@ namespace IxvaZo.Tests
 
         private static readonly byte[] Bytes = { 1, 2, 3, 250 };
         private readonly HttpListener listener = new HttpListener();
-        private readonly List<(string Method, string Path, string ContentType, string Body)> seen = new List<(string, string, string, string)>();
+        private readonly List<(string Method, string Path, string ContentType, string Body, string Authorization)> seen = new List<(string, string, string, string, string)>();
         private readonly string url;
 
         public RestClientTests()
@@ -54,7 +54,22 @@ namespace IxvaZo.Tests
                 using (var reader = new StreamReader(request.InputStream))
                 {
                     var body = reader.ReadToEnd();
-                    lock (seen) seen.Add((request.HttpMethod, request.Url.AbsolutePath, request.ContentType, body));
+                    lock (seen) seen.Add((request.HttpMethod, request.Url.AbsolutePath, request.ContentType, body, request.Headers["Authorization"]));
+                }
+                if (request.Url.AbsolutePath.StartsWith("/secure") && request.Headers["Authorization"] == null)
+                {
+                    context.Response.StatusCode = 401;
+                    context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"test\"");
+                    context.Response.Close();
+                    continue;
+                }
+                if (request.Url.AbsolutePath == "/cut")
+                {
+                    // Promises more than it sends, then drops the connection.
+                    context.Response.ContentLength64 = 100;
+                    context.Response.OutputStream.Write(Bytes, 0, Bytes.Length);
+                    context.Response.Abort();
+                    continue;
                 }
                 var answer = request.Url.AbsolutePath == "/catch"
                     ? Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><Catch><Name>Brasem</Name><Count>3</Count></Catch>")
@@ -64,7 +79,7 @@ namespace IxvaZo.Tests
             }
         }
 
-        private (string Method, string Path, string ContentType, string Body) Last
+        private (string Method, string Path, string ContentType, string Body, string Authorization) Last
         {
             get { lock (seen) return seen.Last(); }
         }
@@ -80,6 +95,10 @@ namespace IxvaZo.Tests
             var posted = (Catch)new XmlSerializer(typeof(Catch)).Deserialize(new StringReader(Last.Body));
             Assert.Equal(("POST", "application/xml", "Snoek", 1), (Last.Method, Last.ContentType, posted.Name, posted.Count));
 
+            xml.Execute<Catch>(url, HttpMethod.Put, "catch", new Catch { Name = "Baars", Count = 2 });
+            posted = (Catch)new XmlSerializer(typeof(Catch)).Deserialize(new StringReader(Last.Body));
+            Assert.Equal(("PUT", "Baars", 2), (Last.Method, posted.Name, posted.Count));
+
             // A stream body goes as base64 text, whatever its length.
             var raw = new Rest.RestClient("application/json", "image/jpeg", DataFormat.None);
             foreach (var length in new[] { 0, 1, 2, 3, 4, 10, 5000 })
@@ -91,9 +110,18 @@ namespace IxvaZo.Tests
 
             raw.Execute(url, HttpMethod.Delete, "catch/7");
             Assert.Equal(("DELETE", "/catch/7"), (Last.Method, Last.Path));
+            raw.Execute(url, HttpMethod.Delete, "secure/7", null, null, new NetworkCredential("piet", "geheim"));
+            Assert.Equal(("DELETE", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("piet:geheim"))), (Last.Method, Last.Authorization));
 
             Assert.Equal(Bytes, raw.ExecuteAndGetBytes(url, HttpMethod.Get, "bytes"));
             Assert.Equal(("GET", "/bytes"), (Last.Method, Last.Path));
+        }
+
+        [Fact]
+        public void Call_WhoseAnswerBreaksOff_FailsAndIsNotReadAsAnEmptyAnswer()
+        {
+            var raw = new Rest.RestClient("application/json", "application/json");
+            Assert.ThrowsAny<IOException>(() => raw.Execute(url, HttpMethod.Delete, "cut"));
         }
     }
 }

@@ -54,8 +54,8 @@ namespace IxvaZo.DAL
             public static List<PoiGroup> Filter(string[] filter)
             {
                 var list = new List<PoiGroup>();
-                // Items may be null when the group table is empty, which makes this loop throw.
-                foreach (var item in Items)
+                // Items is null while the group table is empty, which gives an empty list.
+                foreach (var item in Items ?? new List<PoiGroup>())
                 {
                     if (filter.Contains(item.ExternalId.ToString()))
                     {

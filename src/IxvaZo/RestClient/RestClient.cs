@@ -58,6 +58,12 @@ namespace IxvaZo.RestClient
 							values = client.UploadData(string.Format("{0}/{1}", BaseUrl, resource), method == HttpMethod.Post ? "POST" : "PUT", bytes);
 							break;
 
+                        case DataFormat.Xml:
+							var xml = new MemoryStream();
+							new XmlSerializer(body.GetType()).Serialize(xml, body);
+							values = client.UploadData(string.Format("{0}/{1}", BaseUrl, resource), method == HttpMethod.Post ? "POST" : "PUT", xml.ToArray());
+							break;
+
                         default:
                                 var strvalues = Encoding.UTF8.GetBytes(body as string);
 							values = client.UploadData(string.Format("{0}/{1}", BaseUrl, resource), method == HttpMethod.Post ? "POST" : "PUT", strvalues);
@@ -66,7 +72,7 @@ namespace IxvaZo.RestClient
 				}
 				else if (method == HttpMethod.Delete)
 				{
-					return WebRequestExecute(baseUrl, HttpMethod.Delete, resource, null, headers, null);
+					return WebRequestExecute(baseUrl, HttpMethod.Delete, resource, null, headers, credentials);
 				}
 				else
 				{
@@ -111,6 +117,12 @@ namespace IxvaZo.RestClient
 			request.Accept = Accept;
 			request.ContentType = ContentType;
 			request.Method = GetHttpMethodText(method);
+			if (headers != null)
+				request.Headers.Add(headers);
+			if (credentials != null)
+			{
+				request.Credentials = credentials;
+			}
 
 			// If we are posting, we need to write the body to the request stream
 			if (method == HttpMethod.Post || method == HttpMethod.Put)
@@ -118,7 +130,7 @@ namespace IxvaZo.RestClient
 				if (body == null)
 					throw new Exception("No body given");
 
-				var requestStream = request.GetRequestStream();
+				using var requestStream = request.GetRequestStream();
 				switch (RequestFormat)
 				{
 					case DataFormat.Json:
@@ -158,12 +170,6 @@ namespace IxvaZo.RestClient
 					default:
 						throw new Exception("Invalid requestFormat");
 				}
-			}
-			if (headers != null)
-				request.Headers.Add(headers);
-			if (credentials != null)
-			{
-				request.Credentials = credentials;
 			}
             return new RestResponse().Execute(request, ResponseFormat);
 		}

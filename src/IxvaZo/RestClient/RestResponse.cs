@@ -45,9 +45,9 @@ namespace IxvaZo.RestClient
 					StringData = responseStream.GetUTF8ResponseString();
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				var x = ex.Message;
+				throw;
 			}
 
 			return this;

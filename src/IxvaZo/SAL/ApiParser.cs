@@ -137,7 +137,14 @@ namespace IxvaZo.SAL
             {
                 if (current.ShapeSize > 0)
                 {
-                    var newFishAreas = GetAPIItem<FishArea>("fisharea", current.Id);
+                    FishArea newFishAreas;
+                    try
+                    {
+                        newFishAreas = GetAPIItem<FishArea>("fisharea", current.Id);
+                    } catch (Exception)
+                    {
+                        return false;
+                    }
                     if (newFishAreas != null)
 					{
                         Database.SaveItem(newFishAreas);
@@ -383,8 +390,9 @@ namespace IxvaZo.SAL
                 var ret = _restClient.Execute<T>(_baseUrl, HttpMethod.Get,
                                             resource + "/" + id + "/?zoom=" + ZOOMLEVEL.ToString());
                 return ret.Data;
-            } catch (Exception)
+            } catch (WebException e) when ((e.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
             {
+                // Only "not found" means the item is gone; any other failure reaches the caller.
             }
             return default(T);
         }
