@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -28,6 +29,19 @@ namespace IxvaZo.Tests
                 var screen = phone.Run("type txtLocatie nachtvis", "tap btnKaart", "screen");
                 Assert.StartsWith("activity: ActivityKaart", screen);
                 Assert.Contains("map camera=52.33000,5.45000 zoom=16", screen);
+            }
+        }
+
+        [Fact]
+        public void Update_AfterALastUpdateStoredInAnotherForm_StartsFromTheDatabaseDate()
+        {
+            using (var phone = app.Copy())
+            {
+                var prefs = Path.Combine(phone.DataFolder, "shared_prefs", "ixvazo.xml");
+                File.WriteAllText(prefs, Regex.Replace(File.ReadAllText(prefs), "(name=\"lastupdate\">)[^<]*", "${1}31-12-2020 10:00:00"));
+                var screen = phone.Run("screen");
+                Assert.DoesNotContain("toast", screen);
+                Assert.Equal("Last update: " + DateTime.Now.ToString("dd-MM-yyyy"), LastUpdate(screen).Substring(0, 23));
             }
         }
 

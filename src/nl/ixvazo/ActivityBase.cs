@@ -100,7 +100,7 @@ namespace nl.ixvazo
         public void ShowProgress(string title = "", string text = "")
         {
             // Builds and shows the dialog on the UI thread, so this can be called from background
-            // work. Each call replaces _loader with a new dialog.
+            // work. Each call closes the dialog shown before and replaces _loader with a new one.
             RunOnUiThread(() =>
             {
                 int dialog_margin = 30;
@@ -143,6 +143,7 @@ namespace nl.ixvazo
                 var dialog = new AlertDialog.Builder(this);
                 dialog.SetCancelable(true);
                 dialog.SetView(linearLayout);
+                _loader?.Dismiss();
                 _loader = dialog.Create();
                 _loader.Show();
 

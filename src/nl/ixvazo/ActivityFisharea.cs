@@ -146,8 +146,7 @@ namespace nl.ixvazo
                     }
 
                     _txtVoorwaardenViSpas.Text = "FishArea_FishcardConditions".Translate("Voorwaarden bij de VISpas");
-                    // The sea card uses the same translation key and text as the regular card.
-                    _txtVoorwaardenZeeViSpas.Text = "FishArea_FishcardConditions".Translate("Voorwaarden bij de VISpas");
+                    _txtVoorwaardenZeeViSpas.Text = "FishArea_SeaCardConditions".Translate("Voorwaarden bij de ZeeVISpas");
                     _txtVoorwaardenKleineViSpas.Text = "FishArea_SmallCardConditions".Translate("Voorwaarden bij de Kleine VISpas");
 
                     _txtNachtverblijf.Text = "FishArea_OvernightStay".Translate("Houders van een geldige nachtvistoestemming die actief vissen mogen in of nabij het schuilmiddel aanwezig zijn aan dit water.");
@@ -240,6 +239,7 @@ namespace nl.ixvazo
         private void Txt12_Click(object sender, EventArgs e)
         {
             var url = _f.FishingRightsOwnerURL;
+            if (string.IsNullOrEmpty(url)) return;
 
             if (!url.ToLower().StartsWith("http://") && !url.ToLower().StartsWith("https://"))
             {

@@ -29,6 +29,7 @@ namespace nl.ixvazo
         private EditText tbxZoeken;
         private FishAreaAdapter listAdapter;
         private ListView lstVisstekken;
+        private string _search;
 
         protected override void OnCreate(Bundle bundle)
 		{
@@ -66,9 +67,11 @@ namespace nl.ixvazo
         /// <summary>
         /// The query runs on a worker thread and only the adapter swap goes back to the UI thread.
         /// Any exception is swallowed, so a failed search leaves the previous list on screen.
+        /// A search that a later one overtook leaves the list alone.
         /// </summary>
         private async Task SetLijst(string search)
         {
+            _search = search;
             await Task.Run(() =>
            {
                try
@@ -79,6 +82,7 @@ namespace nl.ixvazo
 
                        this.RunOnUiThread(() =>
                        {
+                           if (search != _search) return;
                            listAdapter = new FishAreaAdapter(this, items);
                            lstVisstekken.Adapter = listAdapter;
 

@@ -164,6 +164,7 @@ namespace nl.ixvazo {
                         {
                             AppUtils.Log(LocalClassName + " onvoldoende ruimte om installatie uit te voeren...");
                             AppUtils.SetInstelling(this, "db_install_ok", "false");
+                            fromResourceStream.Dispose();
                             throw new ArgumentException("Onvoldoende ruimte om installatie uit te voeren. Minimale benodigde vrije ruimte is " + 36 + "Mb. (002)");
 
                         }

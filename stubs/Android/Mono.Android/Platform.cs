@@ -103,7 +103,7 @@ namespace Android.Net
 
 namespace Android.Database
 {
-    public interface ICursor
+    public interface ICursor : IDisposable
     {
         int Count { get; }
         bool MoveToFirst();

@@ -317,9 +317,9 @@ namespace nl.ixvazo.Core
 				//Decode image size
 				Android.Graphics.BitmapFactory.Options o = new Android.Graphics.BitmapFactory.Options();
 				// First pass reads only the dimensions, without allocating pixels; a second stream
-				// is needed for the real decode. Neither stream is closed here.
+				// is needed for the real decode. Both streams are closed on return.
 				o.InJustDecodeBounds = true;
-				System.IO.FileStream stream1 = System.IO.File.OpenRead( path);
+				using System.IO.FileStream stream1 = System.IO.File.OpenRead( path);
 			    BitmapFactory.DecodeStream(stream1, null, o);
 			
 			    //Find the correct scale value. It should be the power of 2.
@@ -337,7 +337,7 @@ namespace nl.ixvazo.Core
 			    //Decode with inSampleSize
 			    Android.Graphics.BitmapFactory.Options o2 = new Android.Graphics.BitmapFactory.Options();
 			    o2.InSampleSize = scale;
-				System.IO.FileStream stream2 = System.IO.File.OpenRead(path);
+				using System.IO.FileStream stream2 = System.IO.File.OpenRead(path);
 			    bitmap = BitmapFactory.DecodeStream(stream2, null, o2);
 					
 				return bitmap; 
@@ -471,7 +471,7 @@ namespace nl.ixvazo.Core
 	  	 // rows.
 	  	 string[] proj = new string[] { "_data" };
 	     ContentResolver cr = act.ContentResolver;
-	     ICursor cursor = cr.Query(contentUri, proj, null, null, null);
+	     using ICursor cursor = cr.Query(contentUri, proj, null, null, null);
 	     if (cursor != null && cursor.Count > 0) {
 	         cursor.MoveToFirst();
 	         int colIndex = cursor.GetColumnIndex("_data");
@@ -559,8 +559,9 @@ namespace nl.ixvazo.Core
 			if(!string.IsNullOrEmpty( lastUpdateStr ))
 			{
 				var provider = System.Globalization.CultureInfo.InvariantCulture;
-				if (DateTime.TryParse(lastUpdateStr, provider, System.Globalization.DateTimeStyles.None, out lastUpdate ) )
+				if (DateTime.TryParse(lastUpdateStr, provider, System.Globalization.DateTimeStyles.None, out var parsed ) )
 				{
+					lastUpdate = parsed;
 					AppUtils.Log("checkUpdate() 3");
 					AppUtils.Log("Laatste update tijd: " + lastUpdate);
 				}
@@ -571,7 +572,7 @@ namespace nl.ixvazo.Core
 		public static void LogFreed(string text)
 		{
 			// Runs on a background thread so the network call never blocks the caller. Failures
-			// are ignored, and the text is put into the query string without URL-encoding.
+			// are ignored, and the text is URL-encoded into the query string.
 			new System.Threading.Thread(new System.Threading.ThreadStart(delegate
 			{
 				String strModel = Build.Model;
@@ -579,13 +580,13 @@ namespace nl.ixvazo.Core
 				String strVersSdk = Build.VERSION.Sdk;
 				String strRelease = Build.VERSION.Release;
 
-				string result = "http://logging.example/log_android.aspx?t=" + strModel + "&m=" + manufacturer + "&s=" + strVersSdk + "&r=" + strRelease + "&log=" + text;
+				string result = "http://logging.example/log_android.aspx?t=" + strModel + "&m=" + manufacturer + "&s=" + strVersSdk + "&r=" + strRelease + "&log=" + System.Uri.EscapeDataString(text);
 				AppUtils.Log(result);
 				
 				WebClient wb = new WebClient();
 				try
 				{
-					wb.OpenRead(result);
+					wb.OpenRead(result).Close();
 				}
 				catch(Exception ex) { }
 				wb.Dispose();
@@ -597,8 +598,8 @@ namespace nl.ixvazo.Core
 		{
 			try
 			{
-				WebClient wc = new WebClient();
-				var uri = new System.Uri("http://api.images.example/resource/25af6e61-9922-4e83-aca5-1f1fb648cab8");
+				using WebClient wc = new WebClient();
+				var uri = new System.Uri(url);
 				byte[] bytes = null;
 				bytes = wc.DownloadData(uri);
 				Bitmap bitmap = BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
@@ -650,7 +651,7 @@ namespace nl.ixvazo.Core
             if (!string.IsNullOrEmpty(address))
             {
                 var intent = new Intent(Intent.ActionView,
-                                Uri.Parse("http://maps.google.co.in/maps?q=" + address));
+                                Uri.Parse("http://maps.google.co.in/maps?q=" + System.Uri.EscapeDataString(address)));
 
                 if (intent.ResolveActivity(packageManager) != null)
                 {

@@ -156,13 +156,13 @@ namespace nl.ixvazo.Core
                     try
                     {
                         Console.WriteLine("CopyFishbadgesToPreferences Load : " + path);
-                        FileStream myFileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                        using FileStream myFileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                         FishBadges = (List<FishBadge>)mySerializer.Deserialize(myFileStream);
                         string data = Session.SetData(FishBadges);
                         Analytics.TrackEvent(AppUtils.GetDeviceInfo() + " | FishBadges_CopyToPreferences : File path : " + path + " : " + data);
                         SaveFishbadges("Splash");
-                        // The stream must be closed before File.Delete. If an exception occurs
-                        // earlier, the stream is left open.
+                        // The stream must be closed before File.Delete; on an exception earlier,
+                        // the using closes it.
                         myFileStream.Close();
                         System.IO.File.Delete(path);
                     }
@@ -219,9 +219,7 @@ namespace nl.ixvazo.Core
 				AppUtils.Log(pg.Id + "-" + pg.Name);
 			}
 			AppUtils.Log("## Session.Filters");
-			// Reads the backing field directly, so this throws if Filters has never been read
-			// before this call.
-			foreach (KeyValuePair<string, bool> item in _filters)
+			foreach (KeyValuePair<string, bool> item in Filters)
 			{
 				AppUtils.Log(item.Key + "-" + item.Value);
 			}
