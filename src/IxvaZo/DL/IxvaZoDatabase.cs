@@ -143,11 +143,11 @@ namespace IxvaZo.DL
                             " and LongitudeBottomRight >= ?";
                     // Parameter order must follow the placeholders: bottom-right latitude and
                     // longitude first, then top-left latitude and longitude.
-                    return (IEnumerable<FishArea>)(me.DeferredQuery<FishArea>(sql,
+                    return me.DeferredQuery<FishArea>(sql,
                         boundingbox.BottomRightLatitude,
                         boundingbox.BottomRightLongitude,
                         boundingbox.TopLeftLatitude,
-                        boundingbox.TopLeftLongitude).ToList());
+                        boundingbox.TopLeftLongitude).ToList();
                 }
                 catch (Exception ex)
                 {
@@ -318,11 +318,11 @@ namespace IxvaZo.DL
                         " and Latitude >= ?" +
                         " and Longitude >= ?" +
                         " and Longitude <= ?";
-                return (IEnumerable<Poi>)(me.DeferredQuery<Poi>(sql,
+                return me.DeferredQuery<Poi>(sql,
                     boundingbox.TopLeftLatitude,
                     boundingbox.BottomRightLatitude,
                     boundingbox.TopLeftLongitude,
-                    boundingbox.BottomRightLongitude).ToList());
+                    boundingbox.BottomRightLongitude).ToList();
             }
         }
 

@@ -168,7 +168,7 @@ namespace IxvaZo.SAL
             return picturesResponse;
         }
 
-        private void ProcessFishAreas(System.Collections.Generic.List<FishArea> data)
+        private void ProcessFishAreas(List<FishArea> data)
         {
             foreach (var fishArea in data)
             {
@@ -182,25 +182,25 @@ namespace IxvaZo.SAL
                             if (existingarea.ModifiedShape.ToString() == fishArea.ModifiedShape.ToString())
                             {
                                 fishArea.AreaStringZip = existingarea.AreaStringZip; // skip processing of shape
-                                var t = Database.SaveItem(fishArea);
+                                Database.SaveItem(fishArea);
                             } else
                             {
-                                var t = Database.SaveItem(fishArea);
+                                Database.SaveItem(fishArea);
                             }
                         } else
                         {
-                            var t = Database.SaveItem(fishArea);
+                            Database.SaveItem(fishArea);
                         }
 
 
                     } else
                     {
-                        var t = Database.SaveItem(fishArea);
+                        Database.SaveItem(fishArea);
                     }
                 }
                 else
                 {
-                    var t = Database.SaveItem(fishArea);
+                    Database.SaveItem(fishArea);
                 }
             }
         }
@@ -286,7 +286,7 @@ namespace IxvaZo.SAL
 
 
 
-        private bool GetAPIData<T>(string resource, DateTime lastupdate, int pagesize, Action<System.Collections.Generic.List<T>> procesdata = null) where T : IBusinessEntity, new()
+        private bool GetAPIData<T>(string resource, DateTime lastupdate, int pagesize, Action<List<T>> procesdata = null) where T : IBusinessEntity, new()
 
         {
             try
@@ -406,7 +406,7 @@ namespace IxvaZo.SAL
                 return ret.Data.List;
             } catch (Exception)
             {
-                return new System.Collections.Generic.List<T>();
+                return new List<T>();
 
             }
         }
@@ -463,8 +463,7 @@ namespace IxvaZo.SAL
             restClient.Accept = "image/jpeg";
             restClient.RequestFormat = DataFormat.None;
 
-            string resource;
-            resource = $"{type}/{imageId}";
+            string resource = $"{type}/{imageId}";
             if (size > 0) { resource = $"{resource}/{size}"; }
 
             try
@@ -484,7 +483,7 @@ namespace IxvaZo.SAL
             {
                 var ret = _restClient.Execute<User>(_baseUrl, HttpMethod.Post,
                                             "profile", user);
-                if (!string.IsNullOrEmpty(ret.Data.Id)) return (string)ret.Data.Id; else return string.Empty;
+                if (!string.IsNullOrEmpty(ret.Data.Id)) return ret.Data.Id; else return string.Empty;
 
             } catch
             {
