@@ -68,9 +68,8 @@ namespace nl.ixvazo
 
             // An alpha of 230 out of 255 gives a nearly opaque black panel behind the filter rows.
             var colorDrawable = new ColorDrawable(Android.Graphics.Color.Black) { Alpha = 230 };
-            var backgroundDrawable = colorDrawable as Drawable;
             var filterLayout = FindViewById<LinearLayout>(Resource.Id.linFilter);
-            filterLayout.Background = backgroundDrawable;
+            filterLayout.Background = colorDrawable;
 
             //fill filters
             int i = 0;

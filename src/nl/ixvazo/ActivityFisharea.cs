@@ -20,7 +20,7 @@ namespace nl.ixvazo
     public class ActivityFisharea : ActivityBase
     {
         private LinearLayout _images;
-        private FishArea _f;
+        private FishArea _fishArea;
         private LinearLayout _tblFilters;
 
         private LinearLayout _tbrNachtverblijf;
@@ -85,26 +85,26 @@ namespace nl.ixvazo
 
                     // If no record matches, the method returns early, leaving the layout's default
                     // texts and no images.
-                    _f = Database.GetItem<FishArea>(_areaId);
+                    _fishArea = Database.GetItem<FishArea>(_areaId);
 
-                    if (_f == null)
+                    if (_fishArea == null)
                         return;
 
                     // Any exception while filling the fields, such as a null text field on the
                     // record, goes to the catch and closes the screen.
-                    _titleText.Text = _f.Name.HTMLDecodeSpecialChars();
-                    _infoText.Text = _f.Description.HTMLDecodeSpecialChars();
+                    _titleText.Text = _fishArea.Name.HTMLDecodeSpecialChars();
+                    _infoText.Text = _fishArea.Description.HTMLDecodeSpecialChars();
 
                     _dateTitle.Text = "FishArea_ChangeDate".Translate("Wijzigingsdatum");
-                    _dateText.Text = _f.Modified.ToString("dd-MM-yyyy");
+                    _dateText.Text = _fishArea.Modified.ToString("dd-MM-yyyy");
 
                     _documentTitle.Text = "FishArea_RequiredDocs".Translate("Benodigde documenten:");
-                    _documentText.Text = _f.getFishingDocuments();
+                    _documentText.Text = _fishArea.getFishingDocuments();
 
                     _rightsTitle.Text = "FishArea_LegalOwner".Translate("Visrechthebbende:");
-                    _rightsText.Text = _f.FishingRightsOwner.HTMLDecodeSpecialChars();
+                    _rightsText.Text = _fishArea.FishingRightsOwner.HTMLDecodeSpecialChars();
 
-                    _rightsUrl.Text = _f.FishingRightsOwnerURL;
+                    _rightsUrl.Text = _fishArea.FishingRightsOwnerURL;
                     _rightsUrl.Click += Txt12_Click;
                     _rightsUrl.SetTextColor(Color.ParseColor("#014493"));
                     // The existing paint flags are ORed with the underline flag, so they are kept
@@ -112,10 +112,10 @@ namespace nl.ixvazo
                     _rightsUrl.PaintFlags = _rightsUrl.PaintFlags | PaintFlags.UnderlineText;
 
                     _exceptionsTitle.Text = "FishArea_Excluding".Translate("Uitzonderingen:");
-                    _exceptionsText.Text = _f.Exceptions.HTMLDecodeSpecialChars();
+                    _exceptionsText.Text = _fishArea.Exceptions.HTMLDecodeSpecialChars();
 
                     _specialTitle.Text = "FishArea_SpecialConditions".Translate("Bijzondere bepalingen:");
-                    _specialText.Text = _f.SpecialConditions.HTMLDecodeSpecialChars();
+                    _specialText.Text = _fishArea.SpecialConditions.HTMLDecodeSpecialChars();
 
                     _pageTitle.Visibility = ViewStates.Gone;
                     _pageText.Visibility = ViewStates.Gone;
@@ -123,24 +123,24 @@ namespace nl.ixvazo
 
                     // Only the exact lowercase value "ja" shows the overnight-stay row. "Ja",
                     // "yes" and an empty value all hide it.
-                    if (string.IsNullOrEmpty(_f.OverNightStay) || _f.OverNightStay != "ja")
+                    if (string.IsNullOrEmpty(_fishArea.OverNightStay) || _fishArea.OverNightStay != "ja")
                     {
                         _tbrNachtverblijf.Visibility = ViewStates.Gone;
                     }
 
-                    if (!_f.ThirdFishingRod)
+                    if (!_fishArea.ThirdFishingRod)
                     {
                         _tbrDerdeHengel.Visibility = ViewStates.Gone;
                     }
 
-                    if (!_f.NightFishingCard)
+                    if (!_fishArea.NightFishingCard)
                     {
                         _tbrNachtvissen.Visibility = ViewStates.Gone;
                     }
 
                     // The whole special-waters panel is hidden only when all three rows above are
                     // hidden, so it never shows as an empty box.
-                    if (_f.OverNightStay != "ja" && !_f.ThirdFishingRod && !_f.NightFishingCard)
+                    if (_fishArea.OverNightStay != "ja" && !_fishArea.ThirdFishingRod && !_fishArea.NightFishingCard)
                     {
                         _tblFilters.Visibility = ViewStates.Gone;
                     }
@@ -153,7 +153,7 @@ namespace nl.ixvazo
                     _txtDerdeHengel.Text = "FishArea_ThreeRods".Translate("In dit water is het toegestaan om met drie hengels te vissen, als je een geldige VISpas hebt voorzien van een Derde Hengeltoestemming.");
                     _txtNachtvissen.Text = "FishArea_NightFishing".Translate("In dit water is het toegestaan om 's nachts te vissen, als je een geldige VISpas hebt voorzien van een Nachtvistoestemming.");
 
-                    if (_f.checkVoorwaardenVISpas())
+                    if (_fishArea.checkVoorwaardenVISpas())
                     {
                         _txtVoorwaardenViSpas.Visibility = ViewStates.Visible;
                     }
@@ -162,7 +162,7 @@ namespace nl.ixvazo
                         _txtVoorwaardenViSpas.Visibility = ViewStates.Gone;
                     }
 
-                    if (_f.checkVoorwaardenZeeVISpas())
+                    if (_fishArea.checkVoorwaardenZeeVISpas())
                     {
                         _txtVoorwaardenZeeViSpas.Visibility = ViewStates.Visible;
                     }
@@ -171,7 +171,7 @@ namespace nl.ixvazo
                         _txtVoorwaardenZeeViSpas.Visibility = ViewStates.Gone;
                     }
 
-                    if (_f.checkVoorwaardenKleineVISpas())
+                    if (_fishArea.checkVoorwaardenKleineVISpas())
                     {
                         _txtVoorwaardenKleineViSpas.Visibility = ViewStates.Visible;
                     }
@@ -182,7 +182,7 @@ namespace nl.ixvazo
 
                     // The conditions panel follows the same rule as the special-waters panel: it
                     // is visible when at least one card line is visible.
-                    if (!_f.checkVoorwaardenVISpas() && !_f.checkVoorwaardenKleineVISpas() && !_f.checkVoorwaardenZeeVISpas())
+                    if (!_fishArea.checkVoorwaardenVISpas() && !_fishArea.checkVoorwaardenKleineVISpas() && !_fishArea.checkVoorwaardenZeeVISpas())
                     {
                         _linVoorwaarden.Visibility = ViewStates.Gone;
                     }
@@ -238,7 +238,7 @@ namespace nl.ixvazo
 
         private void Txt12_Click(object sender, EventArgs e)
         {
-            var url = _f.FishingRightsOwnerURL;
+            var url = _fishArea.FishingRightsOwnerURL;
             if (string.IsNullOrEmpty(url)) return;
 
             if (!url.ToLower().StartsWith("http://") && !url.ToLower().StartsWith("https://"))

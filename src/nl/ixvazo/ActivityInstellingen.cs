@@ -329,10 +329,10 @@ namespace nl.ixvazo
                 // The row position is stored in ContentDescription and parsed back on click. It is
                 // the index at the time ShowFishBadges ran, so every add, edit or delete must
                 // redraw the list or the indices go stale.
-                edit.Click += (sender, args) => AlertFishBadge(Convert.ToInt32((sender as ImageView)?.ContentDescription)); ;
+                edit.Click += (sender, args) => AlertFishBadge(Convert.ToInt32((sender as ImageView)?.ContentDescription));
                 var delete = (ImageView)view.FindViewById(Resource.Id.img_listitem_activityinstellingen_vispasnummer_verwijderen);
                 delete.ContentDescription = indexAdd.ToString();
-                delete.Click += (sender, args) => DeleteFishBadge(Convert.ToInt32((sender as ImageView)?.ContentDescription)); ;
+                delete.Click += (sender, args) => DeleteFishBadge(Convert.ToInt32((sender as ImageView)?.ContentDescription));
                 var lijn = view.FindViewById<View>(Resource.Id.listitem_activityinstellingen_vispasnummer_lijn);
                 // The divider line is hidden on the first row and shown above each row after it.
                 lijn.Visibility = ViewStates.Invisible;

@@ -55,7 +55,7 @@ namespace nl.ixvazo
         private bool _boolExternal;
         private bool _showFishingSpots, _useGps;
         // requestcode zorgt ervoor dat terugkomend resultaat weer gekoppled kan worden aan activiteit
-        private const int ActivityFilter = 2;
+        private const int FilterRequestCode = 2;
 
         private bool _boolKleineVispas;
         private bool _boolZeeVispas;
@@ -83,7 +83,7 @@ namespace nl.ixvazo
 
         private async void CheckPermissions()
         {
-            var status = await nl.ixvazo.Core.AppUtils.CheckPermissions(this);
+            var status = await AppUtils.CheckPermissions(this);
             if (status == PermissionStatus.Granted)
             {
                 await StartListening();
@@ -123,7 +123,7 @@ namespace nl.ixvazo
             catch (FeatureNotEnabledException fneEx)
             {
                 // Handle not enabled on device exception
-                nl.ixvazo.Core.AppUtils.CheckGpsEnabled(this);
+                AppUtils.CheckGpsEnabled(this);
             }
             catch (PermissionException pEx)
             {
@@ -172,7 +172,7 @@ namespace nl.ixvazo
 
             _init = false;
             
-            nl.ixvazo.Core.AppUtils.SetButton(this, _buttonLoad, ViewStates.Visible);
+            AppUtils.SetButton(this, _buttonLoad, ViewStates.Visible);
             System.Console.WriteLine("OnCameraChange - " + e.Position + " zoom - " + _currentZoomLevel);
         }
 
@@ -192,7 +192,7 @@ namespace nl.ixvazo
             _latitude = Intent.GetDoubleExtra("lat", 52.18958);
             _longitude = Intent.GetDoubleExtra("lon", 5.29524);
            
-            _showFishingSpots = Convert.ToBoolean(nl.ixvazo.Core.AppUtils.GetInstelling(this, "chkVisstekken", "false"));
+            _showFishingSpots = Convert.ToBoolean(AppUtils.GetInstelling(this, "chkVisstekken", "false"));
             _boolExternal = Intent.GetBooleanExtra("external", false);
             if (_boolExternal)
             {
@@ -241,17 +241,17 @@ namespace nl.ixvazo
         {
             if (_map != null)
             {
-                LatLngBounds lat = _map.Projection.VisibleRegion.LatLngBounds;
+                LatLngBounds bounds = _map.Projection.VisibleRegion.LatLngBounds;
 
-                _currentNortheast = lat.Northeast;
-                _currentSouthwest = lat.Southwest;
+                _currentNortheast = bounds.Northeast;
+                _currentSouthwest = bounds.Southwest;
                 _currentCenter = _map.CameraPosition.Target;
                 _currentZoomLevel = _map.CameraPosition.Zoom;
-                var lon = lat.Southwest.Longitude;
-                var latitude = lat.Northeast.Latitude;
-                var lon2 = lat.Northeast.Longitude;
-                var latitude2 = lat.Southwest.Latitude;
-                AppUtils.Log("SETCURRENT : " + lon + "#" + latitude + " - " + lon2 + "#" + latitude2);
+                var west = bounds.Southwest.Longitude;
+                var north = bounds.Northeast.Latitude;
+                var east = bounds.Northeast.Longitude;
+                var south = bounds.Southwest.Latitude;
+                AppUtils.Log("SETCURRENT : " + west + "#" + north + " - " + east + "#" + south);
             }
         }
         #endregion
@@ -260,23 +260,23 @@ namespace nl.ixvazo
 
         private void LoadData()
         {
-            nl.ixvazo.Core.AppUtils.SetButton(this, _buttonLoad, ViewStates.Invisible);
+            AppUtils.SetButton(this, _buttonLoad, ViewStates.Invisible);
 
             ShowProgress(Translate("Loader_Progress_Title", "Gegevens laden"), Translate("Loader_Progress_Body", "Even geduld a.u.b. ..."));
             // The query box is taken from the map as it looks right now, not from the saved
             // _current values. Top-left is north-west and bottom-right is south-east.
             VisibleRegion region = _map.Projection.VisibleRegion;
-            var lon = region.LatLngBounds.Southwest.Longitude;
-            var latitude = region.LatLngBounds.Northeast.Latitude;
-            var lon2 = region.LatLngBounds.Northeast.Longitude;
-            var latitude2 = region.LatLngBounds.Southwest.Latitude;
+            var west = region.LatLngBounds.Southwest.Longitude;
+            var north = region.LatLngBounds.Northeast.Latitude;
+            var east = region.LatLngBounds.Northeast.Longitude;
+            var south = region.LatLngBounds.Southwest.Latitude;
 
             _boundingBox = new Boundingbox()
             {
-                TopLeftLatitude = latitude,
-                TopLeftLongitude = lon,
-                BottomRightLatitude = latitude2,
-                BottomRightLongitude = lon2
+                TopLeftLatitude = north,
+                TopLeftLongitude = west,
+                BottomRightLatitude = south,
+                BottomRightLongitude = east
             };
 
             // Overlays are queued on a worker thread, but LoadOverlays posts all of its work back
@@ -360,17 +360,17 @@ namespace nl.ixvazo
 
             _buttonLegenda = (LinearLayout) FindViewById(Resource.Id.buttonMore);
             _buttonLegenda.Background =
-                nl.ixvazo.Core.AppUtils.CreateRoundedBackground(10, "#000000", true, true);
+                AppUtils.CreateRoundedBackground(10, "#000000", true, true);
             _buttonLegenda.Click += ButtonLegendaClick;
 
             _buttonPosition = (LinearLayout)FindViewById(Resource.Id.buttonLocatie);
             _buttonPosition.Background =
-                nl.ixvazo.Core.AppUtils.CreateRoundedBackground(10, "#000000", true, true);
+                AppUtils.CreateRoundedBackground(10, "#000000", true, true);
             _buttonPosition.Click += ButtonPositionClick;
 
             _buttonLoad = (LinearLayout)FindViewById(Resource.Id.buttonLoad);
             _buttonLoad.Background =
-                nl.ixvazo.Core.AppUtils.CreateRoundedBackground(10, "#000000", true, true);
+                AppUtils.CreateRoundedBackground(10, "#000000", true, true);
             _buttonLoad.Click += ButtonLoadClick;
 
             _buttonLoadTitle =
@@ -382,12 +382,12 @@ namespace nl.ixvazo
 
             _buttonMapType = (LinearLayout)FindViewById(Resource.Id.buttonMapType);
             _buttonMapType.Background =
-                nl.ixvazo.Core.AppUtils.CreateRoundedBackground(10, "#000000", true, true);
+                AppUtils.CreateRoundedBackground(10, "#000000", true, true);
             _buttonMapType.Click += ButtonMapTypeClick;
 
-            _boolVispas = Convert.ToBoolean(nl.ixvazo.Core.AppUtils.GetInstelling(this, "chkVispas", "false"));
-            _boolKleineVispas = Convert.ToBoolean(nl.ixvazo.Core.AppUtils.GetInstelling(this, "chkKleineVispas", "false"));
-            _boolZeeVispas = Convert.ToBoolean(nl.ixvazo.Core.AppUtils.GetInstelling(this, "chkZeeVispas", "false"));
+            _boolVispas = Convert.ToBoolean(AppUtils.GetInstelling(this, "chkVispas", "false"));
+            _boolKleineVispas = Convert.ToBoolean(AppUtils.GetInstelling(this, "chkKleineVispas", "false"));
+            _boolZeeVispas = Convert.ToBoolean(AppUtils.GetInstelling(this, "chkZeeVispas", "false"));
 
             AppUtils.Log("ZEEVISPAS : " + _boolVispas);
             AppUtils.Log("ZEEVISPAS : " + _boolZeeVispas);
@@ -416,8 +416,8 @@ namespace nl.ixvazo
 
             switch (requestCode)
             {
-                case ActivityFilter:
-                    _showFishingSpots = Convert.ToBoolean(nl.ixvazo.Core.AppUtils.GetInstelling(this, "chkVisstekken", "false"));
+                case FilterRequestCode:
+                    _showFishingSpots = Convert.ToBoolean(AppUtils.GetInstelling(this, "chkVisstekken", "false"));
                     // The filter screen only reloads at zoom 13 or more. When zoomed out, the
                     // filter change stays pending until a later refresh.
                     if (_map?.CameraPosition == null) return;
@@ -444,7 +444,7 @@ namespace nl.ixvazo
             SetCurrentMapValues();
             // The stored value is cast to MapType. Only Traffic and Satellite change the map, so
             // any other value keeps the current type.
-            switch ((MapType)Convert.ToInt32(nl.ixvazo.Core.AppUtils.GetInstelling(this, "mapsoort", "0")))
+            switch ((MapType)Convert.ToInt32(AppUtils.GetInstelling(this, "mapsoort", "0")))
             {
                 case MapType.Traffic:
                     _map.MapType = GoogleMap.MapTypeNormal;
@@ -459,7 +459,7 @@ namespace nl.ixvazo
         {
             var options = Resources.GetStringArray(Resource.Array.lstkaartsoort);
             // This only stores the choice. SelectClicked applies it through SetMapView.
-            nl.ixvazo.Core.AppUtils.SetInstelling(this, "mapsoort", e.ToString());
+            AppUtils.SetInstelling(this, "mapsoort", e.ToString());
         }
 
 
@@ -515,7 +515,7 @@ namespace nl.ixvazo
 
         void LayoutLegendaClick(object sender, EventArgs e)
         {
-            StartActivityForResult(typeof(ActivityFilter), ActivityFilter);
+            StartActivityForResult(typeof(ActivityFilter), FilterRequestCode);
             OverridePendingTransition(Resource.Animation.slide_in_up, Resource.Animation.slide_out_up);
         }
 
@@ -812,8 +812,7 @@ namespace nl.ixvazo
                                 // to.
                                 foreach (var lstInner in lst)
                                 {
-                                    var innerPoly = lstInner;
-                                    if (!IsClockwise(innerPoly))
+                                    if (!IsClockwise(lstInner))
                                     {
                                         // The previous outer polygon is stored only when a new
                                         // outer starts. The last one is stored after the loop. The
@@ -821,7 +820,7 @@ namespace nl.ixvazo
                                         // out of the list.
                                         if (count > 0 && areaPolygon.Points != null && areaPolygon.Points.Count > 0) lstPolygons.Add(areaPolygon);
                                         areaPolygon = new PolygonOptions();
-                                        // lst[count] is the same ring as innerPoly, because count
+                                        // lst[count] is the same ring as lstInner, because count
                                         // goes up once per loop pass.
                                         for (int j = 0; j < lst[count].Count; j++)
                                         {
@@ -835,16 +834,16 @@ namespace nl.ixvazo
                                         switch (perm)
                                         {
                                             case FishingPermission.NoFishBadge:
-                                                areaPolygon.InvokeStrokeColor((int)nl.ixvazo.Core.AppUtils.GetColor(Resource.Color.color_water_purpledark));
-                                                areaPolygon.InvokeFillColor((int)nl.ixvazo.Core.AppUtils.GetColor(Resource.Color.color_water_tintfilter_purplelight));
+                                                areaPolygon.InvokeStrokeColor((int)AppUtils.GetColor(Resource.Color.color_water_purpledark));
+                                                areaPolygon.InvokeFillColor((int)AppUtils.GetColor(Resource.Color.color_water_tintfilter_purplelight));
                                                 break;
                                             case FishingPermission.Allowed:
-                                                areaPolygon.InvokeStrokeColor((int)nl.ixvazo.Core.AppUtils.GetColor(Resource.Color.color_water_blue));
-                                                areaPolygon.InvokeFillColor((int)nl.ixvazo.Core.AppUtils.GetColor(Resource.Color.color_water_blue));
+                                                areaPolygon.InvokeStrokeColor((int)AppUtils.GetColor(Resource.Color.color_water_blue));
+                                                areaPolygon.InvokeFillColor((int)AppUtils.GetColor(Resource.Color.color_water_blue));
                                                 break;
                                             case FishingPermission.NotAllowed:
-                                                areaPolygon.InvokeStrokeColor((int)nl.ixvazo.Core.AppUtils.GetColor(Resource.Color.color_water_purpledark));
-                                                areaPolygon.InvokeFillColor((int)nl.ixvazo.Core.AppUtils.GetColor(Resource.Color.color_water_tintfilter_purplelight));
+                                                areaPolygon.InvokeStrokeColor((int)AppUtils.GetColor(Resource.Color.color_water_purpledark));
+                                                areaPolygon.InvokeFillColor((int)AppUtils.GetColor(Resource.Color.color_water_tintfilter_purplelight));
                                                 break;
                                         }
                                     }

@@ -228,18 +228,18 @@ namespace nl.ixvazo {
                                 AppUtils.SetInstelling(this, "chkGPS", (true).ToString());
                                 AppUtils.SetInstelling(this, "txtLocatie", "");
 
-                                Intent menu1 = new Intent();
-                                menu1.SetClass(this, typeof(ActivityKaart));
-                                menu1.PutExtra("lat", lat);
-                                menu1.PutExtra("lon", lon);
-                                menu1.PutExtra("external", true);
-                                StartActivity(menu1);
+                                Intent mapIntent = new Intent();
+                                mapIntent.SetClass(this, typeof(ActivityKaart));
+                                mapIntent.PutExtra("lat", lat);
+                                mapIntent.PutExtra("lon", lon);
+                                mapIntent.PutExtra("external", true);
+                                StartActivity(mapIntent);
                             }
                             else {
-                                Intent menu5 = new Intent();
-                                menu5.SetClass(this, typeof(ActivityZoeken));
-                                menu5.PutExtra("update", true);
-                                StartActivity(menu5);
+                                Intent searchIntent = new Intent();
+                                searchIntent.SetClass(this, typeof(ActivityZoeken));
+                                searchIntent.PutExtra("update", true);
+                                StartActivity(searchIntent);
                             }                            
                         }
                         catch (Exception ex) {

@@ -450,7 +450,7 @@ namespace nl.ixvazo.Core
 	        /// <returns>Clean text free of HTML</returns>
 	        public static string HTMLDecodeSpecialChars(this string text)
 	        {
-	                string remAllHTMLTags = TextFromHtml(text).ToString(); 
+	                string remAllHTMLTags = TextFromHtml(text);
 	                return remAllHTMLTags;
 	        }
 		
@@ -522,10 +522,10 @@ namespace nl.ixvazo.Core
 		
 		public static Uri GetUri(Activity t)
 		{
-			bool flag = Environment.ExternalStorageState.Equals("mounted");
+			bool externalMounted = Environment.ExternalStorageState.Equals("mounted");
 			// A new empty image row is inserted on every call; the returned Uri points to it, or
 			// is null if the insert fails.
-			Uri url = t.ContentResolver.Insert((flag ? MediaStore.Images.Media.ExternalContentUri : MediaStore.Images.Media.InternalContentUri), new ContentValues());
+			Uri url = t.ContentResolver.Insert((externalMounted ? MediaStore.Images.Media.ExternalContentUri : MediaStore.Images.Media.InternalContentUri), new ContentValues());
 			return url;
 		}
 	
@@ -600,8 +600,7 @@ namespace nl.ixvazo.Core
 			{
 				using WebClient wc = new WebClient();
 				var uri = new System.Uri(url);
-				byte[] bytes = null;
-				bytes = wc.DownloadData(uri);
+				byte[] bytes = wc.DownloadData(uri);
 				Bitmap bitmap = BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
 				return bitmap;
 			}

@@ -104,10 +104,10 @@ namespace nl.ixvazo.Core
             if (FishBadges != null)
             {
                 ISharedPreferences pref = Android.App.Application.Context.GetSharedPreferences(Session.BADGES, FileCreationMode.Private);
-                string barches = Session.SetData(Session.FishBadges);
-                Console.WriteLine("Saved : " + barches);
-                pref.Edit().PutString("fishbadges", barches).Apply();
-                Analytics.TrackEvent(AppUtils.GetDeviceInfo() + " | FishBadges_Saved [ " + saveFrom + " ] : " + barches);
+                string badgesJson = Session.SetData(Session.FishBadges);
+                Console.WriteLine("Saved : " + badgesJson);
+                pref.Edit().PutString("fishbadges", badgesJson).Apply();
+                Analytics.TrackEvent(AppUtils.GetDeviceInfo() + " | FishBadges_Saved [ " + saveFrom + " ] : " + badgesJson);
             }
         }
 
@@ -118,12 +118,12 @@ namespace nl.ixvazo.Core
         public static void LoadFishbadges()
         {
             ISharedPreferences pref = Android.App.Application.Context.GetSharedPreferences(Session.BADGES, FileCreationMode.Private);
-            string barches = pref.GetString("fishbadges", "");
-            if( !string.IsNullOrEmpty(barches) )
+            string badgesJson = pref.GetString("fishbadges", "");
+            if( !string.IsNullOrEmpty(badgesJson) )
             {
-                Console.WriteLine("Load : " + barches);
-                _fishbadges = GetData<List<FishBadge>>(barches);
-                Analytics.TrackEvent(AppUtils.GetDeviceInfo() + " | FishBadges_Load : " + barches);
+                Console.WriteLine("Load : " + badgesJson);
+                _fishbadges = GetData<List<FishBadge>>(badgesJson);
+                Analytics.TrackEvent(AppUtils.GetDeviceInfo() + " | FishBadges_Load : " + badgesJson);
             }
         }
 
